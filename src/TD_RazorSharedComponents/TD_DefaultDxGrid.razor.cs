@@ -472,6 +472,13 @@ public class TD_DefaultDxGrid<TItem> : ComponentBase
 
     private async Task ExportData()
     {
+        // The rows on the grid's current page, by their visible indices; with CurrentPage every
+        // export keeps only these.
+        var firstIndex = _grid.PageIndex * _grid.PageSize;
+        var pageItems = Enumerable.Range(firstIndex, Math.Clamp(_grid.GetVisibleRowCount() - firstIndex, 0, _grid.PageSize))
+            .Select(_grid.GetDataItem).ToList();
+        Action<GridRowExportingEventArgs> rowExporting = e => e.Cancel = _selectedDataRange == DataRange.CurrentPage && !pageItems.Contains(e.DataItem);
+
         switch (_selectedType)
         {
             case FileType.Csv:
@@ -482,30 +489,30 @@ public class TD_DefaultDxGrid<TItem> : ComponentBase
                     await _grid.ExportToCsvAsync(fileName: $"export-{DateTime.Now:yyyy-MM-dd-HH-mm-ss}", new GridCsvExportOptions()
                     {
                         Encoding = Encoding.UTF8,
-
+                        RowExporting = rowExporting,
                     });
                 else
                 {
                     // Generate CSV content without headers
                     var csv = new StringBuilder();
 
-                    // The headerless CSV path bypasses the grid and reads TItem by reflection, so
-                    // it writes every record in Data whatever the current page, filter, sort or
-                    // column visibility. The chosen data range is not consulted here either.
+                    // The headerless CSV path reads TItem by reflection, so it writes every property
+                    // whatever the column visibility: the current page's items, or with EveryPage
+                    // every record in Data whatever the filter or sort.
                     var properties = GetProperties(typeof(TItem));
 
-                    foreach (var item in Data)
+                    foreach (var item in _selectedDataRange == DataRange.CurrentPage ? pageItems : Data.Cast<object>())
                     {
                         var values = new List<string>();
                         foreach (var prop in properties)
                         {
-                            // Called with the top-level item for every property, including those
-                            // flattened from nested types.
-                            var value = prop.GetValue(item);
+                            // A nested value is read through its parent properties; a null parent
+                            // gives an empty field.
+                            var value = prop.Aggregate((object)item, (parent, p) => parent == null ? null : p.GetValue(parent));
                             values.Add(FormatValueForCsv(value));
                         }
-                        // Fields are joined with a semicolon and never quoted or escaped, so a
-                        // value containing ';' or a line break shifts the columns of that row.
+                        // Fields are joined with a semicolon; FormatValueForCsv quotes those that
+                        // hold one.
                         csv.AppendLine(string.Join(";", values));
                     }
 
@@ -522,7 +529,7 @@ public class TD_DefaultDxGrid<TItem> : ComponentBase
                 await _grid.ExportToXlsAsync(fileName: $"export-{DateTime.Now:yyyy-MM-dd-HH-mm-ss}", new GridXlExportOptions()
                 {
                     ExportColumnHeaders = _selectedYesNo == YesNo.Yes ? true : false,
-                    
+                    RowExporting = rowExporting,
                 });
                 break;
             case FileType.Xlsx:
@@ -530,18 +537,22 @@ public class TD_DefaultDxGrid<TItem> : ComponentBase
                 await _grid.ExportToXlsxAsync(fileName: $"export-{DateTime.Now:yyyy-MM-dd-HH-mm-ss}", new GridXlExportOptions()
                 {
                     ExportColumnHeaders = _selectedYesNo == YesNo.Yes ? true : false,
-
+                    RowExporting = rowExporting,
                 });
                 break;
-            // Selecting PDF highlights its button, but export does nothing for it.
             case FileType.Pdf:
+                await _grid.ExportToPdfAsync(fileName: $"export-{DateTime.Now:yyyy-MM-dd-HH-mm-ss}", new GridPdfExportOptions()
+                {
+                    RowExporting = rowExporting,
+                });
                 break;
         }
     }
 
     /// <summary>
     /// Null becomes an empty field; anything else uses its ToString(), so numbers and dates follow
-    /// the current culture's formatting.
+    /// the current culture's formatting. A value holding ';', '"' or a line break is quoted, its
+    /// quotes doubled.
     /// </summary>
     private string FormatValueForCsv(object value)
     {
@@ -552,7 +563,10 @@ public class TD_DefaultDxGrid<TItem> : ComponentBase
 
         string formattedValue = value.ToString();
 
-        
+        if (formattedValue.IndexOfAny(new[] { ';', '"', '\n', '\r' }) >= 0)
+        {
+            formattedValue = $"\"{formattedValue.Replace("\"", "\"\"")}\"";
+        }
 
         return formattedValue;
     }
@@ -561,11 +575,11 @@ public class TD_DefaultDxGrid<TItem> : ComponentBase
     /// Flattens a type into leaf properties. Primitives, string, DateTime and decimal are kept; any
     /// other property type is expanded into its own public properties, depth first, in declaration
     /// order. Example: an item with Id (int) and Address { Street (string), Zip (int) } yields Id,
-    /// Street, Zip.
+    /// Street, Zip. Each comes as its path from the top-level type: [Id], [Address, Street], [Address, Zip].
     /// </summary>
-    private IEnumerable<PropertyInfo> GetProperties(Type type)
+    private IEnumerable<PropertyInfo[]> GetProperties(Type type)
     {
-        var properties = new List<PropertyInfo>();
+        var properties = new List<PropertyInfo[]>();
 
         // Iterate through all properties of the type
         foreach (var prop in type.GetProperties())
@@ -573,7 +587,7 @@ public class TD_DefaultDxGrid<TItem> : ComponentBase
             // Check if the property is a primitive type or a string
             if (prop.PropertyType.IsPrimitive || prop.PropertyType == typeof(string) || prop.PropertyType == typeof(DateTime) || prop.PropertyType == typeof(decimal))
             {
-                properties.Add(prop);
+                properties.Add(new[] { prop });
             }
             else
             {
@@ -581,7 +595,7 @@ public class TD_DefaultDxGrid<TItem> : ComponentBase
                 var nestedProperties = GetProperties(prop.PropertyType);
                 foreach (var nestedProp in nestedProperties)
                 {
-                    properties.Add(nestedProp);
+                    properties.Add(nestedProp.Prepend(prop).ToArray());
                 }
             }
         }
