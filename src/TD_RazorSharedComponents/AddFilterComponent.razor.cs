@@ -35,7 +35,6 @@ public class AddFilterComponent : ComponentBase
         builder.AddAttribute(5, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, () => _dropDownClick = !_dropDownClick));
         builder.AddAttribute(6, "Text", Localization.Localize("AddFilter"));
         builder.CloseComponent();
-        builder.CloseElement();
 
         builder.OpenComponent<DxDropDown>(7);
         builder.AddAttribute(8, "Width", "350px");
@@ -47,6 +46,7 @@ public class AddFilterComponent : ComponentBase
         builder.AddAttribute(14, "IsOpenChanged", EventCallback.Factory.Create<bool>(this, value => _dropDownClick = value));
         builder.AddAttribute(15, "ChildContent", (RenderFragment)RenderFilterOptions);
         builder.CloseComponent();
+        builder.CloseElement();
     }
 
     private void RenderFilterOptions(RenderTreeBuilder builder)

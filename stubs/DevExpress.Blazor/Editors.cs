@@ -51,7 +51,8 @@ public class DxButton : ComponentBase
 }
 
 /// <summary>
-/// Shows its content below where it stands while IsOpen is set; the host opens and closes it.
+/// Shows its content over the page, below where it stands, while IsOpen is set; the host opens
+/// and closes it.
 /// </summary>
 public class DxDropDown : ComponentBase
 {
@@ -75,7 +76,7 @@ public class DxDropDown : ComponentBase
         builder.OpenElement(0, "div");
         builder.AddMultipleAttributes(1, Attributes);
         builder.AddAttribute(2, "class", "dxbl-dropdown");
-        builder.AddAttribute(3, "style", $"position: absolute; z-index: 10; width: {Width}; background: white; border: 1px solid #d9dfe8; padding: 8px;");
+        builder.AddAttribute(3, "style", $"position: absolute; z-index: 10; margin-top: 2.5em; width: {Width}; background: white; border: 1px solid #d9dfe8; padding: 8px;");
         builder.AddContent(4, ChildContent);
         builder.CloseElement();
     }
