@@ -18,6 +18,11 @@ public class Employee
     public int Id { get; set; }
     public string Name { get; set; }
     public Address Address { get; set; }
+    public DayOfWeek Day { get; set; }
+    public Guid Key { get; set; }
+    public int? Grade { get; set; }
+    public Employee Manager { get; set; }
+    public List<string> Tags { get; set; }
 }
 
 /// <summary>
@@ -153,19 +158,24 @@ public class GridTests : BunitContext
     public void HeaderlessCsvWritesNestedQuotedValuesOfTheChosenRange()
     {
         _employees[0].Name = "Smith; \"Jr\"";
+        _employees[0].Day = DayOfWeek.Friday;
+        _employees[0].Key = new Guid("00000000-0000-0000-0000-000000000001");
+        _employees[0].Grade = 3;
+        _employees[0].Manager = _employees[1];
+        _employees[0].Tags = ["a"];
         _employees[1].Address = null;
         var cut = RenderGrid();
         cut.Find("[data-testid=show-export-button]").Click();
         cut.Find("[data-testid=grid-page-2]").Click();
 
         Export(cut, "no-header");
-        Assert.Equal(["10;Name10;Street10;1010", "11;Name11;Street11;1011", ""], ((string)Downloaded("downloadFile")).Split(Environment.NewLine));
+        Assert.Equal(["10;Name10;Street10;1010;Sunday;00000000-0000-0000-0000-000000000000;", "11;Name11;Street11;1011;Sunday;00000000-0000-0000-0000-000000000000;", ""], ((string)Downloaded("downloadFile")).Split(Environment.NewLine));
 
         Export(cut, "every-page");
         var lines = ((string)Downloaded("downloadFile")).Split(Environment.NewLine);
         Assert.Equal(13, lines.Length);
-        Assert.Equal("0;\"Smith; \"\"Jr\"\"\";Street0;1000", lines[0]);
-        Assert.Equal("1;Name1;;", lines[1]);
+        Assert.Equal("0;\"Smith; \"\"Jr\"\"\";Street0;1000;Friday;00000000-0000-0000-0000-000000000001;3", lines[0]);
+        Assert.Equal("1;Name1;;;Sunday;00000000-0000-0000-0000-000000000000;", lines[1]);
     }
 
     [Fact]

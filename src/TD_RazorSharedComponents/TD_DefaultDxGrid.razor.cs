@@ -496,8 +496,8 @@ public class TD_DefaultDxGrid<TItem> : ComponentBase
                     // Generate CSV content without headers
                     var csv = new StringBuilder();
 
-                    // The headerless CSV path reads TItem by reflection, so it writes every property
-                    // whatever the column visibility: the current page's items, or with EveryPage
+                    // The headerless CSV path reads TItem by reflection, so it writes what GetProperties
+                    // yields whatever the column visibility: the current page's items, or with EveryPage
                     // every record in Data whatever the filter or sort.
                     var properties = GetProperties(typeof(TItem));
 
@@ -572,27 +572,30 @@ public class TD_DefaultDxGrid<TItem> : ComponentBase
     }
 
     /// <summary>
-    /// Flattens a type into leaf properties. Primitives, string, DateTime and decimal are kept; any
-    /// other property type is expanded into its own public properties, depth first, in declaration
-    /// order. Example: an item with Id (int) and Address { Street (string), Zip (int) } yields Id,
-    /// Street, Zip. Each comes as its path from the top-level type: [Id], [Address, Street], [Address, Zip].
+    /// Flattens a type into leaf properties. Value types (numbers, dates, enums, Guids, nullables)
+    /// and string are kept; collections, and classes already on the path from the top-level type,
+    /// are left out; any other property type is expanded into its own public instance properties,
+    /// depth first, in declaration order. Indexers are skipped. Example: an item with Id (int) and
+    /// Address { Street (string), Zip (int) } yields Id, Street, Zip. Each comes as its path from
+    /// the top-level type: [Id], [Address, Street], [Address, Zip].
     /// </summary>
-    private IEnumerable<PropertyInfo[]> GetProperties(Type type)
+    private IEnumerable<PropertyInfo[]> GetProperties(Type type, Type[] path = null)
     {
         var properties = new List<PropertyInfo[]>();
+        path = (path ?? Type.EmptyTypes).Append(type).ToArray();
 
         // Iterate through all properties of the type
-        foreach (var prop in type.GetProperties())
+        foreach (var prop in type.GetProperties(BindingFlags.Public | BindingFlags.Instance).Where(p => p.GetIndexParameters().Length == 0))
         {
-            // Check if the property is a primitive type or a string
-            if (prop.PropertyType.IsPrimitive || prop.PropertyType == typeof(string) || prop.PropertyType == typeof(DateTime) || prop.PropertyType == typeof(decimal))
+            // Check if the property is a value type or a string
+            if (prop.PropertyType.IsValueType || prop.PropertyType == typeof(string))
             {
                 properties.Add(new[] { prop });
             }
-            else
+            else if (!typeof(System.Collections.IEnumerable).IsAssignableFrom(prop.PropertyType) && !path.Contains(prop.PropertyType))
             {
                 // Recursively get properties of the nested class
-                var nestedProperties = GetProperties(prop.PropertyType);
+                var nestedProperties = GetProperties(prop.PropertyType, path);
                 foreach (var nestedProp in nestedProperties)
                 {
                     properties.Add(nestedProp.Prepend(prop).ToArray());
