@@ -26,7 +26,7 @@ public class TD_DefaultDxGrid<TItem> : ComponentBase
     }
 
     [Parameter]
-    public EventCallback<DevExpress.Blazor.GridEditModelSavingEventArgs> EditModelSaving { get; set; }
+    public EventCallback<GridEditModelSavingEventArgs> EditModelSaving { get; set; }
 
     private async Task OnModelSaving(GridEditModelSavingEventArgs e)
     {
@@ -215,7 +215,7 @@ public class TD_DefaultDxGrid<TItem> : ComponentBase
             builder.OpenComponent<AddFilterComponent>(4);
             // The whole Data sequence is wrapped as the single element of a one-item array, so the
             // filter component receives a list holding one collection, not the records themselves.
-            builder.AddAttribute(5, "Data", (IEnumerable<object>)new[] { Data });
+            builder.AddAttribute(5, "Data", new[] { Data });
             builder.AddAttribute(6, "Grid", _grid);
             builder.CloseComponent();
         }
@@ -403,7 +403,7 @@ public class TD_DefaultDxGrid<TItem> : ComponentBase
     private void RenderGrid(RenderTreeBuilder builder)
     {
         builder.OpenComponent<DxGrid>(0);
-        builder.AddAttribute(1, "Data", (object)Data);
+        builder.AddAttribute(1, "Data", Data);
         builder.AddAttribute(2, "AllowSort", true);
         builder.AddAttribute(3, "PageSize", 10);
         builder.AddAttribute(4, "PagerPosition", GridPagerPosition.Top);
@@ -467,7 +467,7 @@ public class TD_DefaultDxGrid<TItem> : ComponentBase
         // the visibility dropdown; if there are none, All returns true and the box shows checked.
         _selectAllChecked = _grid.GetColumns()
             .Where(x => !string.IsNullOrEmpty(x.Name))
-            .All(x => x.Visible == true);
+            .All(x => x.Visible);
     }
 
     private async Task ExportData()
@@ -528,7 +528,7 @@ public class TD_DefaultDxGrid<TItem> : ComponentBase
 
                 await _grid.ExportToXlsAsync(fileName: $"export-{DateTime.Now:yyyy-MM-dd-HH-mm-ss}", new GridXlExportOptions()
                 {
-                    ExportColumnHeaders = _selectedYesNo == YesNo.Yes ? true : false,
+                    ExportColumnHeaders = _selectedYesNo == YesNo.Yes,
                     RowExporting = rowExporting,
                 });
                 break;
@@ -536,7 +536,7 @@ public class TD_DefaultDxGrid<TItem> : ComponentBase
 
                 await _grid.ExportToXlsxAsync(fileName: $"export-{DateTime.Now:yyyy-MM-dd-HH-mm-ss}", new GridXlExportOptions()
                 {
-                    ExportColumnHeaders = _selectedYesNo == YesNo.Yes ? true : false,
+                    ExportColumnHeaders = _selectedYesNo == YesNo.Yes,
                     RowExporting = rowExporting,
                 });
                 break;

@@ -18,8 +18,7 @@ namespace TD_LANLEREX_AdminTool.Resources.Localization
                 return "";
             }
             // Before Initialize is called, this yields null, so the key itself is shown.
-            var result = _localization?[key];
-            return result ?? key;
+            return _localization?[key] ?? key;
         }
     }
 }
