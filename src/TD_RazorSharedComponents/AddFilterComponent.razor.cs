@@ -19,7 +19,7 @@ public class AddFilterComponent : ComponentBase
 
     private FilterItem _filter = new();
 
-    private bool _dropDownClick = false;
+    private bool _dropDownOpen = false;
 
     private IEnumerable<object> Records => ((IEnumerable)Data?.FirstOrDefault())?.Cast<object>() ?? [];
 
@@ -32,7 +32,7 @@ public class AddFilterComponent : ComponentBase
         builder.OpenComponent<DxButton>(2);
         builder.AddAttribute(3, "data-testid", "add-filter-button");
         builder.AddAttribute(4, "CssClass", "white-button");
-        builder.AddAttribute(5, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, () => _dropDownClick = !_dropDownClick));
+        builder.AddAttribute(5, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, () => _dropDownOpen = !_dropDownOpen));
         builder.AddAttribute(6, "Text", Localization.Localize("AddFilter"));
         builder.CloseComponent();
 
@@ -42,8 +42,8 @@ public class AddFilterComponent : ComponentBase
         builder.AddAttribute(10, "PositionTarget", "#dropdown-add-filter-container");
         builder.AddAttribute(11, "CloseMode", DropDownCloseMode.Close);
         builder.AddAttribute(12, "PreventCloseOnPositionTargetClick", true);
-        builder.AddAttribute(13, "IsOpen", _dropDownClick);
-        builder.AddAttribute(14, "IsOpenChanged", EventCallback.Factory.Create<bool>(this, value => _dropDownClick = value));
+        builder.AddAttribute(13, "IsOpen", _dropDownOpen);
+        builder.AddAttribute(14, "IsOpenChanged", EventCallback.Factory.Create<bool>(this, value => _dropDownOpen = value));
         builder.AddAttribute(15, "ChildContent", (RenderFragment)RenderFilterOptions);
         builder.CloseComponent();
         builder.CloseElement();
@@ -107,7 +107,7 @@ public class AddFilterComponent : ComponentBase
         }
         var value = Records.Select(ValueOf).First(v => v?.ToString() == _filter.Value);
         Grid.FilterBy(_filter.Name, GridFilterRowOperatorType.Equal, value);
-        _dropDownClick = false;
+        _dropDownOpen = false;
         _filter = new FilterItem();
     }
 }

@@ -56,8 +56,8 @@ public class TD_DefaultDxGrid<TItem> : ComponentBase
     private string _buttonStyleYes = "blue-button";
     private string _buttonStyleNo = "white-button";
 
-    private bool _dropDownClick = false;
-    private bool _dropDownEditColumnsClick = false;
+    private bool _exportDropDownOpen = false;
+    private bool _editColumnsDropDownOpen = false;
 
     private bool _selectAllChecked = false;
 
@@ -228,7 +228,7 @@ public class TD_DefaultDxGrid<TItem> : ComponentBase
         builder.OpenComponent<DxButton>(11);
         builder.AddAttribute(12, "Text", "");
         builder.AddAttribute(13, "data-testid", "edit-columns-button");
-        builder.AddAttribute(14, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, () => _dropDownEditColumnsClick = !_dropDownEditColumnsClick));
+        builder.AddAttribute(14, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, () => _editColumnsDropDownOpen = !_editColumnsDropDownOpen));
         builder.AddAttribute(15, "CssClass", "edit-columns");
         builder.AddAttribute(16, "IconCssClass", "icon edit-columns-icon");
         builder.CloseComponent();
@@ -242,8 +242,8 @@ public class TD_DefaultDxGrid<TItem> : ComponentBase
         builder.AddAttribute(22, "CloseMode", DropDownCloseMode.Close);
         builder.AddAttribute(23, "PreventCloseOnPositionTargetClick", true);
         builder.AddAttribute(24, "data-testid", "edit-columns-dropdown");
-        builder.AddAttribute(25, "IsOpen", _dropDownEditColumnsClick);
-        builder.AddAttribute(26, "IsOpenChanged", EventCallback.Factory.Create<bool>(this, value => _dropDownEditColumnsClick = value));
+        builder.AddAttribute(25, "IsOpen", _editColumnsDropDownOpen);
+        builder.AddAttribute(26, "IsOpenChanged", EventCallback.Factory.Create<bool>(this, value => _editColumnsDropDownOpen = value));
         builder.AddAttribute(27, "ChildContent", (RenderFragment)RenderColumnsSelection);
         builder.CloseComponent();
 
@@ -253,7 +253,7 @@ public class TD_DefaultDxGrid<TItem> : ComponentBase
         builder.AddAttribute(31, "data-testid", "show-export-button");
         builder.AddAttribute(32, "aria-describedby", "dropDown-customization");
         builder.AddAttribute(33, "CssClass", "white-round-button");
-        builder.AddAttribute(34, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, () => _dropDownClick = !_dropDownClick));
+        builder.AddAttribute(34, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, () => _exportDropDownOpen = !_exportDropDownOpen));
         builder.AddAttribute(35, "IconCssClass", "icon export-icon");
         builder.AddAttribute(36, "Text", Localization.Localize("Export"));
         builder.CloseComponent();
@@ -278,8 +278,8 @@ public class TD_DefaultDxGrid<TItem> : ComponentBase
         builder.AddAttribute(48, "RestrictionTarget", "#Navigation-DropDown-Customization");
         builder.AddAttribute(49, "CloseMode", DropDownCloseMode.Close);
         builder.AddAttribute(50, "PreventCloseOnPositionTargetClick", true);
-        builder.AddAttribute(51, "IsOpen", _dropDownClick);
-        builder.AddAttribute(52, "IsOpenChanged", EventCallback.Factory.Create<bool>(this, value => _dropDownClick = value));
+        builder.AddAttribute(51, "IsOpen", _exportDropDownOpen);
+        builder.AddAttribute(52, "IsOpenChanged", EventCallback.Factory.Create<bool>(this, value => _exportDropDownOpen = value));
         builder.AddAttribute(53, "ChildContent", (RenderFragment)RenderExportOptions);
         builder.CloseComponent();
     }
@@ -722,11 +722,11 @@ public class TD_DefaultDxGrid<TItem> : ComponentBase
                 _selectAllChecked = false;
 
 
-            foreach (var finalColumn in _grid.GetColumns())
+            foreach (var gridColumn in _grid.GetColumns())
             {
                 // Only data columns are matched, and the search stops at the first column with
                 // that Name, so duplicate names only toggle the first.
-                if (finalColumn is DxGridDataColumn column && columnName.Equals(column.Name))
+                if (gridColumn is DxGridDataColumn column && columnName.Equals(column.Name))
                 {
                     column.Visible = value;
                     break;
